@@ -255,6 +255,10 @@ public class GameManager : MonoBehaviourPunCallbacks
 
     IEnumerator DrawAnim(int CreateCardId, int random)
     {
+        // Removes the first entry equal to the drawn id. With duplicate ids the deck ends the same
+        // as removing index random. Done before the animation's wait, so DrawCard sees a used-up
+        // deck at once.
+        playerDeckList.Remove(playerDeckList[random]);
         if (isDrawAnim == true)
         {
             Vector3 objectPos = DrawCardObject.transform.position;
@@ -266,9 +270,6 @@ public class GameManager : MonoBehaviourPunCallbacks
             DrawCardObject.transform.DOMove(objectPos, 0f);
         }
         CreateCard(CreateCardId, playerHand, "PlayerHand");
-        // Removes the first entry equal to the drawn id. With duplicate ids the deck ends the same
-        // as removing index random.
-        playerDeckList.Remove(playerDeckList[random]);
     }
 
     IEnumerator DrawAnimEnemy()
