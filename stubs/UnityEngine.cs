@@ -45,7 +45,7 @@ namespace UnityEngine
                 }
             }
             clone.transform.SetParent(parent, false);
-            PlayerLoop.Wake();
+            PlayerLoop.Wake(clone.GetComponentsInChildren<MonoBehaviour>());
             return (T)map[original];
         }
 
@@ -292,7 +292,7 @@ namespace UnityEngine
         public static void Frame(float deltaTime)
         {
             time += deltaTime;
-            Wake();
+            Wake(Behaviours());
             var behaviours = Behaviours().Where(b => b.enabled).ToList();
             foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.started))
             {
@@ -336,10 +336,10 @@ namespace UnityEngine
             DG.Tweening.Tween.running.Clear();
         }
 
-        /// <summary>Awake, once, for each behaviour of the active objects.</summary>
-        internal static void Wake()
+        /// <summary>Awake, once, for each of these behaviours whose object is active.</summary>
+        internal static void Wake(IEnumerable<MonoBehaviour> behaviours)
         {
-            foreach (MonoBehaviour behaviour in Behaviours().Where(b => !b.awoken))
+            foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.awoken && b.gameObject.activeInHierarchy).ToList())
             {
                 behaviour.awoken = true;
                 Call(behaviour, "Awake");
