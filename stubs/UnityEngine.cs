@@ -292,8 +292,9 @@ namespace UnityEngine
         public static void Frame(float deltaTime)
         {
             time += deltaTime;
-            Wake(Behaviours());
-            var behaviours = Behaviours().Where(b => b.enabled).ToList();
+            var behaviours = Behaviours();
+            Wake(behaviours);
+            behaviours = behaviours.Where(b => b.enabled).ToList();
             foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.started))
             {
                 behaviour.started = true;
@@ -339,7 +340,7 @@ namespace UnityEngine
         /// <summary>Awake, once, for each of these behaviours whose object is active.</summary>
         internal static void Wake(IEnumerable<MonoBehaviour> behaviours)
         {
-            foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.awoken && b.gameObject.activeInHierarchy).ToList())
+            foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.awoken && b.gameObject.activeInHierarchy))
             {
                 behaviour.awoken = true;
                 Call(behaviour, "Awake");
