@@ -23,8 +23,6 @@ public class MoveTests
         return card.gameObject;
     }
 
-    static string Defence(GameObject card) => card.transform.Find("DefencePanel").Find("DefenceText").GetComponent<TMPro.TextMeshProUGUI>().text;
-
     [Fact]
     public void PlayingACardPaysItsCostAndMovesItToTheField()
     {
