@@ -13,11 +13,8 @@ public class AttackedCard : MonoBehaviour, IDropHandler
 {
     [SerializeField]
     private CardMovement cardMovement;
-    private CardMovement enabledCard;
 
     private GameObject[] FieldChildObject;
-    private GameObject attackCard;
-    private GameObject defenceCard;
 
     public void OnDrop(PointerEventData eventData)
     {
@@ -31,16 +28,20 @@ public class AttackedCard : MonoBehaviour, IDropHandler
         // to FromFieldDragCanvas, so this rejects hand cards and drops on the player's own field.
         if(defenceCardParent == "EnemyField" && attackCardParent == "FromFieldDragCanvas")
         {
-            enabledCard = attackCard.GetComponent<CardMovement>();
-            StartCoroutine(EnableWait(attackCard, defenceCard));
+            CardMovement enabledCard = attackCard.GetComponent<CardMovement>();
+            StartCoroutine(EnableWait(attackCard, defenceCard, enabledCard));
         }
     }
 
-    private IEnumerator EnableWait(CardController attackCard, CardController defenceCard)
+    private IEnumerator EnableWait(CardController attackCard, CardController defenceCard, CardMovement enabledCard)
     {
         // OnDrop fires before the dragged card's OnEndDrag puts it back in its field slot; waiting
         // lets it return so current is its resting position, not the pointer.
         yield return new WaitForSeconds(0.2f);
+
+        // Turning off the attacker's CardMovement stops it being dragged again, so it attacks
+        // once. Done as soon as it is back in its slot, before the strike plays.
+        enabledCard.enabled = false;
 
         Vector3 target = defenceCard.transform.position;
         Vector3 current = attackCard.transform.position;
@@ -66,9 +67,6 @@ public class AttackedCard : MonoBehaviour, IDropHandler
         attackCard.transform.DOMove(current, 0.25f);
         yield return new WaitForSeconds(0.25f);
 
-        // Turning off the attacker's CardMovement stops it being dragged again, so it attacks
-        // once.
-        enabledCard.enabled = false;
         yield return new WaitForSeconds(0.2f);
         
         GameManager.instance.CardBattle(attackCard, defenceCard);
@@ -80,6 +78,9 @@ public class AttackedCard : MonoBehaviour, IDropHandler
     /// </summary>
     public IEnumerator BattleAnim(string attackCardName, string attackCardDefenceText, string defenceCardName, string defenceCardDefenceText)
     {
+        // Kept per replay, so a second attack that arrives during this one can't take its cards.
+        GameObject attackCard = null;
+        GameObject defenceCard = null;
         GameObject enemyField = GameManager.instance.EnemyField;
         FieldChildObject = new GameObject[enemyField.transform.childCount];
         for(int i = 0; i < enemyField.transform.childCount; i++)
@@ -91,7 +92,7 @@ public class AttackedCard : MonoBehaviour, IDropHandler
         {  
 
             // Match by name and defence text; with duplicates the last matching child wins, and
-            // with no match attackCard keeps its previous value.
+            // with no match attackCard stays null.
             if (FieldChildObject[i].transform.Find("NameText").gameObject.GetComponent<TextMeshProUGUI>().text == attackCardName && FieldChildObject[i].transform.Find("DefencePanel").gameObject.transform.Find("DefenceText").gameObject.GetComponent<TextMeshProUGUI>().text == attackCardDefenceText)
             {
                 attackCard = FieldChildObject[i];

@@ -12,7 +12,6 @@ public class AttackedLeader : MonoBehaviour, IDropHandler
 {
     [SerializeField]
     private CardMovement cardMovement;
-    private CardMovement enabledCard;
 
     [SerializeField]
     private GameObject EnemyLeader;
@@ -20,7 +19,6 @@ public class AttackedLeader : MonoBehaviour, IDropHandler
     private GameObject PlayerLeader;
 
     private GameObject[] FieldChildObject;
-    private GameObject attackCard;
 
     [SerializeField]
     private SoundManager soundManager;
@@ -32,16 +30,20 @@ public class AttackedLeader : MonoBehaviour, IDropHandler
 
         if(attackCardParent == "FromFieldDragCanvas")
         {
-            enabledCard = attackCard.GetComponent<CardMovement>();
-            StartCoroutine(EnableWait(attackCard));
+            CardMovement enabledCard = attackCard.GetComponent<CardMovement>();
+            StartCoroutine(EnableWait(attackCard, enabledCard));
         }
     }   
 
-    private IEnumerator EnableWait(CardController attackCard)
+    private IEnumerator EnableWait(CardController attackCard, CardMovement enabledCard)
     {
         // Gives OnEndDrag time to return the card to its field slot before its position is saved
         // as the return point.
         yield return new WaitForSeconds(0.2f);
+
+        // Disabling movement stops the card from attacking again after one strike. Done as soon as
+        // it is back in its slot, so it can't be dragged again while this strike plays.
+        enabledCard.enabled = false;
 
         Vector3 target = EnemyLeader.transform.position;
         Vector3 current = attackCard.transform.position;
@@ -61,8 +63,6 @@ public class AttackedLeader : MonoBehaviour, IDropHandler
         attackCard.transform.DOMove(current, 0.25f);
         yield return new WaitForSeconds(0.25f);
 
-        // Disabling movement stops the card from attacking again after one strike.
-        enabledCard.enabled = false;
         yield return new WaitForSeconds(0.2f);
         
         // Damage equals the attacker's power.
@@ -75,6 +75,8 @@ public class AttackedLeader : MonoBehaviour, IDropHandler
     /// </summary>
     public IEnumerator AttackLeaderAnim(string attackCardName, string attackCardDefenceText)
     {
+        // Kept per replay, so a second strike that arrives during this one can't take its card.
+        GameObject attackCard = null;
         GameObject enemyField = GameManager.instance.EnemyField;
         FieldChildObject = new GameObject[enemyField.transform.childCount];
         for(int i = 0; i < enemyField.transform.childCount; i++)
@@ -85,7 +87,7 @@ public class AttackedLeader : MonoBehaviour, IDropHandler
         for(int i = 0; i < enemyField.transform.childCount; i++)
         {  
 
-            // The last child matching both texts is used; no match leaves attackCard as it was.
+            // The last child matching both texts is used; no match leaves attackCard null.
             if (FieldChildObject[i].transform.Find("NameText").gameObject.GetComponent<TextMeshProUGUI>().text == attackCardName && FieldChildObject[i].transform.Find("DefencePanel").gameObject.transform.Find("DefenceText").gameObject.GetComponent<TextMeshProUGUI>().text == attackCardDefenceText)
             {
                 attackCard = FieldChildObject[i];
