@@ -426,11 +426,11 @@ public class GameManager : MonoBehaviourPunCallbacks
         {
             cardPrefab.transform.Find("HidePanel").gameObject.SetActive(false);
             cardPrefab.GetComponent<CardMovement>().enabled = false;
-            CardController tmp = Instantiate(cardPrefab, enemyField);
-            tmp.Init(cardId);
+            CardController fieldCard = Instantiate(cardPrefab, enemyField);
+            fieldCard.Init(cardId);
             // Removes the matching hidden card from the enemy hand so the hand count stays in
             // step.
-            GetAllChildObject(tmp.model.name);
+            DestroyHandCard(fieldCard.model.name);
         }
     }
 
@@ -438,7 +438,7 @@ public class GameManager : MonoBehaviourPunCallbacks
     /// 画面上のカードを削除するためのメソッド
     /// </summary>
     /// <param name="createCardName"></param>
-    private void GetAllChildObject(string createCardName)
+    private void DestroyHandCard(string createCardName)
     {
         HandChildObject = new GameObject[HandParentObject.transform.childCount];
         for (int i = 0; i < HandParentObject.transform.childCount; i++)
@@ -447,8 +447,7 @@ public class GameManager : MonoBehaviourPunCallbacks
         }
         for (int i = 0; i < HandParentObject.transform.childCount; i++)
         {
-            GameObject tmp = HandChildObject[i].transform.Find("NameText").gameObject;
-            TextMeshProUGUI text = tmp.GetComponent<TextMeshProUGUI>();
+            TextMeshProUGUI text = HandChildObject[i].transform.Find("NameText").gameObject.GetComponent<TextMeshProUGUI>();
             // Cards are matched by name text only. Only the first match is destroyed.
             if(text.text == createCardName)
             {
@@ -481,10 +480,8 @@ public class GameManager : MonoBehaviourPunCallbacks
         }
         for (int i = 0; i < FieldParentObject.transform.childCount; i++)
         {
-            GameObject tmp = FieldChildObject[i].transform.Find("NameText").gameObject;
-            TextMeshProUGUI text = tmp.GetComponent<TextMeshProUGUI>();
-            GameObject tmp2 = FieldChildObject[i].transform.Find("DefencePanel").gameObject.transform.Find("DefenceText").gameObject;
-            TextMeshProUGUI textDefence = tmp2.GetComponent<TextMeshProUGUI>();
+            TextMeshProUGUI text = FieldChildObject[i].transform.Find("NameText").gameObject.GetComponent<TextMeshProUGUI>();
+            TextMeshProUGUI textDefence = FieldChildObject[i].transform.Find("DefencePanel").gameObject.transform.Find("DefenceText").gameObject.GetComponent<TextMeshProUGUI>();
             // With no card id, name and defence together pick the card. The loop stops after the
             // first match.
             if (text.text == destroyCardName && textDefence.text == destroyCardDefence)
@@ -518,17 +515,15 @@ public class GameManager : MonoBehaviourPunCallbacks
         }
         for (int i = 0; i < FieldParentObject.transform.childCount; i++)
         {
-            GameObject tmp = FieldChildObject[i].transform.Find("NameText").gameObject;
-            TextMeshProUGUI text = tmp.GetComponent<TextMeshProUGUI>();
+            TextMeshProUGUI text = FieldChildObject[i].transform.Find("NameText").gameObject.GetComponent<TextMeshProUGUI>();
             if (text.text == name)
             {
-                GameObject tmp2 = FieldChildObject[i].transform.Find("DefencePanel").gameObject.transform.Find("DefenceText").gameObject;
-                TextMeshProUGUI text2 = tmp2.GetComponent<TextMeshProUGUI>();
+                TextMeshProUGUI textDefence = FieldChildObject[i].transform.Find("DefencePanel").gameObject.transform.Find("DefenceText").gameObject.GetComponent<TextMeshProUGUI>();
                 // Only the copy still showing the pre-battle defence is updated. The new value is
                 // applied as sent, not recomputed.
-                if(text2.text == beforeDefence.ToString())
+                if(textDefence.text == beforeDefence.ToString())
                 {
-                    text2.text = changeDefence;
+                    textDefence.text = changeDefence;
                     break;
                 }
             }
