@@ -28,12 +28,11 @@ public class AttackedCard : MonoBehaviour, IDropHandler
         // to FromFieldDragCanvas, so this rejects hand cards and drops on the player's own field.
         if(defenceCardParent == "EnemyField" && attackCardParent == "FromFieldDragCanvas")
         {
-            CardMovement enabledCard = attackCard.GetComponent<CardMovement>();
-            StartCoroutine(EnableWait(attackCard, defenceCard, enabledCard));
+            StartCoroutine(EnableWait(attackCard, defenceCard));
         }
     }
 
-    private IEnumerator EnableWait(CardController attackCard, CardController defenceCard, CardMovement enabledCard)
+    private IEnumerator EnableWait(CardController attackCard, CardController defenceCard)
     {
         // OnDrop fires before the dragged card's OnEndDrag puts it back in its field slot; waiting
         // lets it return so current is its resting position, not the pointer.
@@ -41,7 +40,7 @@ public class AttackedCard : MonoBehaviour, IDropHandler
 
         // Turning off the attacker's CardMovement stops it being dragged again, so it attacks
         // once. Done as soon as it is back in its slot, before the strike plays.
-        enabledCard.enabled = false;
+        attackCard.movement.enabled = false;
 
         Vector3 target = defenceCard.transform.position;
         Vector3 current = attackCard.transform.position;

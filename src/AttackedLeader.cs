@@ -30,12 +30,11 @@ public class AttackedLeader : MonoBehaviour, IDropHandler
 
         if(attackCardParent == "FromFieldDragCanvas")
         {
-            CardMovement enabledCard = attackCard.GetComponent<CardMovement>();
-            StartCoroutine(EnableWait(attackCard, enabledCard));
+            StartCoroutine(EnableWait(attackCard));
         }
     }   
 
-    private IEnumerator EnableWait(CardController attackCard, CardMovement enabledCard)
+    private IEnumerator EnableWait(CardController attackCard)
     {
         // Gives OnEndDrag time to return the card to its field slot before its position is saved
         // as the return point.
@@ -43,7 +42,7 @@ public class AttackedLeader : MonoBehaviour, IDropHandler
 
         // Disabling movement stops the card from attacking again after one strike. Done as soon as
         // it is back in its slot, so it can't be dragged again while this strike plays.
-        enabledCard.enabled = false;
+        attackCard.movement.enabled = false;
 
         Vector3 target = EnemyLeader.transform.position;
         Vector3 current = attackCard.transform.position;
